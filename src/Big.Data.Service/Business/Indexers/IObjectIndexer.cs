@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace GALREVAN.SearchService.Business;
+
+public interface IObjectIndexer<T>
+{
+    Task Index(
+        string applicationId,
+        string id
+    );
+}

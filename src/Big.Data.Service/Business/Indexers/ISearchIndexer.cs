@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace GALREVAN.SearchService.Business;
+
+public interface ISearchIndexer
+{
+    Task Index(
+        string applicationId
+    );
+}

@@ -1,0 +1,9 @@
+using GALREVAN.SearchService.Entities;
+
+namespace GALREVAN.SearchService.Business
+{
+    public interface ISearchDocumentConverter
+    {
+        SearchDocument ConvertFromObject<T>(T item);
+    }
+}

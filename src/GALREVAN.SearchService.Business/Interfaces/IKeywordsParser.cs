@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace GALREVAN.SearchService.Business
+{
+    public interface IKeywordsParser
+    {
+        Task<string> ExtractKeywords(string input);
+    }
+}

@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using Elasticsearch.Net;
 using Nest;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Responses;
 using GALREVAN.Framework.ElasticSearch;
 using GALREVAN.Framework.ElasticSearch.Configs;
-using GALREVAN.Framework.ElasticSearch.Model;
 using GALREVAN.SearchService.Entities;
 using Serilog;
 
@@ -38,7 +36,7 @@ namespace GALREVAN.SearchService.Business.Implementation
                 filter &= new MatchQuery { Field = Infer.Field<SearchDocument>(x => x.SearchKeyword), Query = model.FullTextSearch};
             }
             
-            var request = new SearchRequest<SearchDocument>(indices: indexName)
+            var request = new SearchRequest<SearchDocument>(index: indexName)
             {
                 Query = new BoolQuery()
                 {
@@ -83,6 +81,43 @@ namespace GALREVAN.SearchService.Business.Implementation
             }
 
             return id;
+        }
+
+        public async Task<IEnumerable<string>> DeleteManyAsync(string applicationId, IEnumerable<string> documentIds)
+        {
+            var bulkRequest = new BulkRequest();
+            bulkRequest.Refresh = Refresh.True;
+            bulkRequest.Operations = new List<IBulkOperation>();
+            foreach (var id in documentIds)
+            {
+                var operation = new BulkDeleteOperation<SearchDocument>(id);
+                operation.Index = BuildIndexName(applicationId);
+                bulkRequest.Operations.Add(operation);
+            }
+
+            var response = await ESClient.BulkAsync(bulkRequest);
+
+            if (!response.IsValid)
+            {
+                Log.Error(response.ToString());
+            }
+
+            return response.Items.Where(x => x.Result == "deleted").Select(x => x.Id);
+        }
+
+        public async Task<long?> DeleteAllAsync(string applicationId)
+        {
+            var request = new DeleteByQueryRequest(BuildIndexName(applicationId));
+            request.Query = new MatchAllQuery();
+            request.Refresh = true;
+            var response = await ESClient.DeleteByQueryAsync(request);
+
+            if (!response.IsValid)
+            {
+                Log.Error(response.ToString());
+            }
+
+            return response.Deleted;
         }
 
         private string BuildIndexName(SearchDocument searchDocument)

@@ -6,4 +6,9 @@ namespace GALREVAN.SearchService.Business
     {
         SearchDocument ConvertFromObject<T>(T item);
     }
+
+    public interface ISearchDocumentConverter<T>
+    {
+        Task<SearchDocument> ConvertFromObject(T item);
+    }
 }

@@ -1,5 +1,6 @@
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.DB;
+using GALREVAN.Framework.Entities.Interfaces;
+using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.SearchService.Entities;
 using System;
 using System.Collections.Generic;

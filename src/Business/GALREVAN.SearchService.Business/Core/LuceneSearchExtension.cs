@@ -11,7 +11,7 @@ namespace GALREVAN.SearchService.Business.Core
 {
     public static class LuceneSearchExtension
     {
-        public static async Task<ExtraPaginationResponse<T>> GetPagedAsync<T>(this Lucene.Net.Search.IndexSearcher indexSearcher, Query query, PaginationRequest model)
+        public static async Task<ExtraPagination<T>> GetPagedAsync<T>(this Lucene.Net.Search.IndexSearcher indexSearcher, Query query, PaginationRequest model)
               where T : class
         {
             IList<Document> docs = new List<Document>();
@@ -33,7 +33,7 @@ namespace GALREVAN.SearchService.Business.Core
                 content.Add(await ConverToSearchDocument(document));
             }
 
-            return new ExtraPaginationResponse<T>
+            return new ExtraPagination<T>
             {
                 CurrentPage = model.CurrentPage ?? 1,
                 PageSize = model.PageSize ?? 20,

@@ -1,6 +1,4 @@
-using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Entities.Interfaces;
-using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.SearchService.Entities;
 
 namespace GALREVAN.SearchService.Business

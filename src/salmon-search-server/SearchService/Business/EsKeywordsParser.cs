@@ -3,7 +3,6 @@ using Nest;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.ElasticSearch;
 using GALREVAN.Framework.ElasticSearch.Configs;
-using GALREVAN.Framework.ElasticSearch.Services;
 
 namespace GALREVAN.SearchService.Business;
 

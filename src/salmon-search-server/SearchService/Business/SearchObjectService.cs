@@ -1,5 +1,3 @@
-using GALREVAN.Framework.Business;
-using GALREVAN.Framework.Common;
 using GALREVAN.Framework.ElasticSearch.Services;
 using GALREVAN.SearchService.Entities;
 

@@ -1,0 +1,1 @@
+global using SearchDocumentResponseModel = GALREVAN.SearchService.Entities.SearchDocument;

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 namespace GALREVAN.SearchService.Tests;
 
 public class Article : IIdEntity, IApplicationEntity, IOwnerEntity, INameEntity, ITitleEntity, IDescriptionEntity,
-    IContentEntity, ICodeEntity, ILabelObjectsEntity, IACLBaseEntity, IMetadataContentObjs, IMetadataContent
+    IContentEntity, ICodeEntity, ITypeEntity, ILabelObjectsEntity, IACLBaseEntity, IMetadataContentObjs, IMetadataContent
 {
     public Guid Id { get; set; } = Guid.NewGuid();
     public Guid ApplicationId { get; set; }
@@ -16,6 +16,7 @@ public class Article : IIdEntity, IApplicationEntity, IOwnerEntity, INameEntity,
     public string? Description { get; set; }
     public string? Content { get; set; }
     public string? Code { get; set; }
+    public string? Type { get; set; }
     public List<LabelObject>? LabelsObjs { get; set; }
     public ACLObject? ACLObject { get; set; }
     public List<MetadataValue>? MetadataContentObjs { get; set; }

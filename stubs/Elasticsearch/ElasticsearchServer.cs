@@ -66,7 +66,7 @@ public class ElasticsearchServer : IDisposable
                 _ => Error(400, "illegal_argument_exception", $"no handler for {request.HttpMethod} {request.Url.AbsolutePath}"),
             };
         }
-        catch (Exception e) when (e is NotSupportedException or FormatException or System.Text.Json.JsonException or InvalidOperationException)
+        catch (Exception e)
         {
             (status, answer) = Error(400, "parsing_exception", e.Message);
         }

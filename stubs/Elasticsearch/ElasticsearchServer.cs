@@ -59,9 +59,9 @@ public class ElasticsearchServer : IDisposable
                 ("HEAD", []) => (200, null),
                 ("HEAD", [var index]) => (_indices.ContainsKey(index) ? 200 : 404, null),
                 ("PUT", [var index]) => CreateIndex(index),
-                ("POST" or "PUT", ["_bulk"]) => Bulk(body),
+                ("POST", ["_bulk"]) => Bulk(body),
                 ("DELETE", [var index, "_doc", var id]) => Delete(index, id),
-                ("POST" or "GET", [var index, "_search"]) => Search(index, Parse(body)),
+                ("POST", [var index, "_search"]) => Search(index, Parse(body)),
                 ("POST", [var index, "_delete_by_query"]) => DeleteByQuery(index, Parse(body)),
                 _ => Error(400, "illegal_argument_exception", $"no handler for {request.HttpMethod} {request.Url.AbsolutePath}"),
             };

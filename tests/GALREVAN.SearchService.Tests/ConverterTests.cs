@@ -28,7 +28,7 @@ public class ConverterTests
             Code = "A-1",
             LabelsObjs = new List<LabelObject> { new() { ObjectName = "Tin tức" } },
             ACLObject = acl,
-            MetadataContentObjs = new List<MetadataValue> { new() { FieldName = "TacGia", FieldValues = "Nguyễn Văn Đức" } },
+            MetadataContentObjs = new List<MetadataValue> { new() { FieldName = "TacGia", FieldValues = "Khác" }, new() { FieldName = "TacGia", FieldValues = "Nguyễn Văn Đức" } },
         };
 
         var doc = await Converter().ConvertFromObject(article);
@@ -39,7 +39,7 @@ public class ConverterTests
         Assert.Equal("Article", doc.ObjectType);
         Assert.Equal("Bài viết mới", doc.Title);
         Assert.Equal("Mô tả ngắn", doc.Description);
-        Assert.Equal("Bài viết mớiTiêu đềMô tả ngắn", doc.Content);
+        Assert.Equal("Bài viết mới Tiêu đề Mô tả ngắn", doc.Content);
         Assert.Same(acl, doc.ACLObject);
         Assert.Equal("Tin tức", Assert.Single(doc.LabelsObjs!).ObjectName);
         Assert.Equal("A-1", doc.AdditionProperties["Code"]);
@@ -49,6 +49,7 @@ public class ConverterTests
         Assert.Contains("noi dung chinh", doc.SearchKeyword);
         Assert.Contains("tin tuc", doc.SearchKeyword);
         Assert.Contains("nguyen van duc", doc.SearchKeyword);
+        Assert.Equal("Tiêu đề", (await Converter().ConvertFromObject(new Article { Title = "Tiêu đề" })).Title);
     }
 
     [Fact]

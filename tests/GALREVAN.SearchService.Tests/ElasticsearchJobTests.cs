@@ -16,14 +16,20 @@ public sealed class StandInFixture : IDisposable
 
     public StandInFixture()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = FreePort();
         _server = new ElasticsearchServer(port);
         _server.Start();
         Setting = new ElasticSearchSettings { Url = $"http://127.0.0.1:{port}/", IndexName = "Search" };
         SearchService = new ESSearchService(new SearchServiceSettings { ElasticSearchSettings = { Setting } });
+    }
+
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     public ElasticSearchSettings Setting { get; }
@@ -90,7 +96,7 @@ public class ElasticsearchJobTests : IClassFixture<StandInFixture>
         await service.IndexAsync(app, articles);
         await service.IndexAsync(other, new Article { ApplicationId = other, Name = "Kept" });
 
-        await service.DeleteAsync(app, articles[0].Id);
+        Assert.Equal(articles[0].Id.ToString(), await service.DeleteAsync(app, articles[0].Id));
         Assert.Equal(new[] { "Article 2", "Article 3", "Article 4" }, Titles(await Filter(app)));
 
         var deleted = await service.DeleteManyAsync(app.ToString(), new[] { articles[1].Id.ToString(), articles[2].Id.ToString(), Guid.NewGuid().ToString() });
@@ -100,6 +106,17 @@ public class ElasticsearchJobTests : IClassFixture<StandInFixture>
         Assert.Equal(1, await service.DeleteAllAsync(app.ToString()));
         Assert.Equal(0, (await Filter(app)).TotalRecords);
         Assert.Equal(1, (await Filter(other)).TotalRecords);
+    }
+
+    [Fact]
+    public async Task IndexAndDelete_WhenTheClusterFails_ReportNothingDone()
+    {
+        var app = Guid.NewGuid();
+        var down = new ElasticSearchSettings { Url = $"http://127.0.0.1:{StandInFixture.FreePort()}/", IndexName = "Search" };
+        var service = new DefaultSearchObjectService<Article>(new ESSearchService(new SearchServiceSettings { ElasticSearchSettings = { down } }), _converter);
+
+        Assert.Empty(await service.IndexAsync(app, new[] { new Article { ApplicationId = app, Name = "Lost" } }));
+        Assert.Null(await service.DeleteAsync(app, Guid.NewGuid()));
     }
 
     [Fact]

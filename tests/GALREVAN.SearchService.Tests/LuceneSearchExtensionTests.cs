@@ -44,5 +44,7 @@ public class LuceneSearchExtensionTests
         Assert.Equal(new[] { "p1" }, last.ParentIds);
         Assert.Equal("C3", last.AdditionProperties["Code"]);
         Assert.Equal(2, second.CurrentPage);
+        Assert.Equal(3, first.TotalRecords);
+        Assert.Equal(2, first.TotalPages);
     }
 }

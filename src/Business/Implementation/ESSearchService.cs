@@ -67,7 +67,7 @@ namespace GALREVAN.SearchService.Business.Implementation
                 Log.Error(response.ToString());
             }
 
-            return searchDocuments.Select(x => x.Id);
+            return response.Items.Where(x => x.IsValid).Select(x => x.Id);
         }
 
         public async Task<string> DeleteAsync(string applicationId, string id)
@@ -80,7 +80,7 @@ namespace GALREVAN.SearchService.Business.Implementation
                 Log.Error(response.ToString());
             }
 
-            return id;
+            return response.IsValid ? id : null;
         }
 
         public async Task<IEnumerable<string>> DeleteManyAsync(string applicationId, IEnumerable<string> documentIds)

@@ -21,7 +21,8 @@ namespace GALREVAN.SearchService.Business.Core
             var from = (page - 1) * pageSize;
             var to = pageSize * page;
 
-            var scoreDocs = indexSearcher.Search(query, null, to).ScoreDocs;
+            var topDocs = indexSearcher.Search(query, null, to);
+            var scoreDocs = topDocs.ScoreDocs;
             for (var i = from; i < scoreDocs.Length; i++)
             {
                 docs.Add(indexSearcher.Doc(scoreDocs[i].Doc));
@@ -39,8 +40,8 @@ namespace GALREVAN.SearchService.Business.Core
                 PageSize = model.PageSize ?? 20,
                 Content = content as IEnumerable<T>,
                 NumberOfRecords = content.Count,
-                TotalPages = 1,
-                TotalRecords = content.Count,
+                TotalPages = (topDocs.TotalHits + pageSize - 1) / pageSize,
+                TotalRecords = topDocs.TotalHits,
             };
         }
 

@@ -7,7 +7,7 @@ namespace GALREVAN.SearchService.Business
     {
         public virtual Task<string?> BuildDocumentTitle(T item)
         {
-            if (item is INameEntity nameEntity)
+            if (item is INameEntity nameEntity && !string.IsNullOrWhiteSpace(nameEntity.Name))
                 return Task.FromResult(nameEntity.Name);
             if (item is ITitleEntity titleEntity && !string.IsNullOrWhiteSpace(titleEntity.Title))
                 return Task.FromResult(titleEntity.Title);
@@ -33,12 +33,12 @@ namespace GALREVAN.SearchService.Business
                 result += nameEntity.Name;
 
             if (item is ITitleEntity titleEntity && !string.IsNullOrWhiteSpace(titleEntity.Title))
-                result += titleEntity.Title;
+                result += " " + titleEntity.Title;
 
             if (item is IDescriptionEntity descriptionEntity && !string.IsNullOrWhiteSpace(descriptionEntity.Description))
-                result += descriptionEntity.Description;
+                result += " " + descriptionEntity.Description;
 
-            return Task.FromResult<string?>(result);
+            return Task.FromResult<string?>(result.Trim());
         }
     }
 }

@@ -203,7 +203,7 @@ namespace GALREVAN.SearchService.Business
             {
                 foreach (var metadataValue in metadataContent.MetadataContentObjs)
                 {
-                    metadataObject.Add(metadataValue.FieldName, metadataValue.FieldValues);
+                    metadataObject[metadataValue.FieldName] = metadataValue.FieldValues;
                 }
             }
 
@@ -212,7 +212,7 @@ namespace GALREVAN.SearchService.Business
             {
                 foreach (var metadataValue in metadataObj.MetadataObjs)
                 {
-                    metadataObject.Add(metadataValue.FieldName, metadataValue.FieldValues);
+                    metadataObject[metadataValue.FieldName] = metadataValue.FieldValues;
                 }
             }
             document.Metadata = metadataObject;

@@ -51,7 +51,8 @@ namespace GALREVAN.SearchService.Common.Helper
                 mainQueries.Add(new BoolQuery()
                 {
                     Must = shouldOnly,
-                    Should = queries
+                    Should = queries,
+                    MinimumShouldMatch = 1
                 });
             }
 
@@ -65,7 +66,7 @@ namespace GALREVAN.SearchService.Common.Helper
                     queries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectId").Suffix("keyword")), Value = queryRole });
                     mainQueries.Add(new MatchQuery { Field = Infer.Field<SearchDocument>(x => x.AdditionProperties.Suffix("RelatedRoleCode")), Query = $"*{queryRole}*", MinimumShouldMatch = queryMinimumShouldMatch });
                 }
-                shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.User });
+                shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.Role });
                 if (includeEditableOnly)
                 {
                     shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.DocManageOrder });
@@ -77,7 +78,8 @@ namespace GALREVAN.SearchService.Common.Helper
                 mainQueries.Add(new BoolQuery()
                 {
                     Must = shouldOnly,
-                    Should = queries
+                    Should = queries,
+                    MinimumShouldMatch = 1
                 });
             }
 
@@ -356,30 +358,25 @@ namespace GALREVAN.SearchService.Common.Helper
                     if (meta.DataType == "DATE")
                     {
                         kwField = Infer.Field<SearchDocument>(x => x.Metadata.Suffix(metadataFilterObject.FieldName).Suffix("keyword"));
-                        queries.Add(new TermQuery
-                        {
-                            Field = kwField,
-                            Value = meta.FieldValues,
-                        });
 
                         if(meta.FieldOperator == "BETWEEN")
                         {
                             var dateValues = meta.FieldValues.Split('|');
                             if(dateValues.Length != 2)
                             {
-                                return null;
+                                continue;
                             }
                             var gte = dateValues.ElementAt(0);
                             var lte = dateValues.ElementAt(1);
                             var format = "yyyy-MM-dd";
-                            return new DateRangeQuery
+                            queries.Add(new DateRangeQuery
                             {
                                 Name = $"{kwField}_date_query",
                                 Field = kwField,
                                 GreaterThanOrEqualTo = gte,
                                 LessThanOrEqualTo = lte,
                                 Format = format,
-                            };
+                            });
                         }
                     }
                     if (meta.DataType == "TEXT")

@@ -72,15 +72,14 @@ namespace GALREVAN.SearchService.Business
                 {
                     return string.Empty;
                 }
-                foreach (var item in jsonParts)
+                foreach (JsonElement jsonPart in jsonParts)
                 {
-                    JsonElement e = (JsonElement)item;
                     try
                     {
-                        var isField = e.GetProperty("fieldValues").ToString();
-                        if (!string.IsNullOrWhiteSpace(isField))
+                        var fieldValues = jsonPart.GetProperty("fieldValues").ToString();
+                        if (!string.IsNullOrWhiteSpace(fieldValues))
                         {
-                            result += $" {isField}";
+                            result += $" {fieldValues}";
                         }
                     }
                     catch (Exception)

@@ -33,24 +33,24 @@ namespace GALREVAN.SearchService.Common.Helper
             if (queryUsers != null &&  queryUsers.Any())
             {
                 List<QueryContainer> queries = new List<QueryContainer>();
-                List<QueryContainer> shouldOnly = new List<QueryContainer>();
+                List<QueryContainer> mustQueries = new List<QueryContainer>();
                 foreach (var queryUser in queryUsers)
                 {
                     queries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectId").Suffix("keyword")), Value = queryUser });
                     mainQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.OwnerId.Suffix("keyword")), Value = queryUser });
                 }
-                shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.User });
+                mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.User });
                 if(includeEditableOnly)
                 {
-                    shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.DocManageOrder });
+                    mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.DocManageOrder });
                 }
                 if (includeManageOnly)
                 {
-                    shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.Manage });
+                    mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.Manage });
                 }
                 mainQueries.Add(new BoolQuery()
                 {
-                    Must = shouldOnly,
+                    Must = mustQueries,
                     Should = queries,
                     MinimumShouldMatch = 1
                 });
@@ -60,24 +60,24 @@ namespace GALREVAN.SearchService.Common.Helper
             if (queryRoles != null && queryRoles.Any())
             {
                 List<QueryContainer> queries = new List<QueryContainer>();
-                List<QueryContainer> shouldOnly = new List<QueryContainer>();
+                List<QueryContainer> mustQueries = new List<QueryContainer>();
                 foreach (var queryRole in queryRoles)
                 {
                     queries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectId").Suffix("keyword")), Value = queryRole });
                     mainQueries.Add(new MatchQuery { Field = Infer.Field<SearchDocument>(x => x.AdditionProperties.Suffix("RelatedRoleCode")), Query = $"*{queryRole}*", MinimumShouldMatch = queryMinimumShouldMatch });
                 }
-                shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.Role });
+                mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("objectType").Suffix("keyword")), Value = ObjectType.Role });
                 if (includeEditableOnly)
                 {
-                    shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.DocManageOrder });
+                    mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.DocManageOrder });
                 }
                 if (includeManageOnly)
                 {
-                    shouldOnly.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.Manage });
+                    mustQueries.Add(new TermQuery { Field = Infer.Field<SearchDocument>(x => x.ACLObject.ACLItems.Suffix("accessType").Suffix("keyword")), Value = AccessType.Manage });
                 }
                 mainQueries.Add(new BoolQuery()
                 {
-                    Must = shouldOnly,
+                    Must = mustQueries,
                     Should = queries,
                     MinimumShouldMatch = 1
                 });

@@ -23,10 +23,10 @@ namespace GALREVAN.SearchService.Business
             var item = await SearchObjectGetter.FindSearchObjectAsync(applicationId, id);
             if (item == null)
                 return;
-            var converter = await SearchDocumentConverter.ConvertFromObject(item);
+            var document = await SearchDocumentConverter.ConvertFromObject(item);
             try
             {
-                await SearchService.IndexAsync(new[] { converter });
+                await SearchService.IndexAsync(new[] { document });
             }
             catch (Exception exc)
             {

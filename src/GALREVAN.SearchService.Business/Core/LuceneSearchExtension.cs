@@ -36,8 +36,8 @@ namespace GALREVAN.SearchService.Business.Core
 
             return new ExtraPagination<T>
             {
-                CurrentPage = model.CurrentPage ?? 1,
-                PageSize = model.PageSize ?? 20,
+                CurrentPage = page,
+                PageSize = pageSize,
                 Content = content as IEnumerable<T>,
                 NumberOfRecords = content.Count,
                 TotalPages = (topDocs.TotalHits + pageSize - 1) / pageSize,
@@ -65,10 +65,8 @@ namespace GALREVAN.SearchService.Business.Core
                 JObject o = JObject.Parse(additionProperties);
                 foreach (var item in o)
                 {
-                    var key = item.Key; 
-                    var value = item.Value.ToString(); 
-                    searchDocument.AdditionProperties.Add(key, value); 
-                };
+                    searchDocument.AdditionProperties.Add(item.Key, item.Value.ToString());
+                }
             }
 
             return searchDocument;
